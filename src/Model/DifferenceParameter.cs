@@ -1,4 +1,3 @@
-using MotorAutoSetup.Interface;
 using Conet.Manager;
 
 namespace MotorAutoSetup.Model

@@ -1,4 +1,3 @@
-using MotorAutoSetup.Interface;
 using System;
 using System.Collections.Generic;
 

@@ -860,7 +860,7 @@ namespace MotorAutoSetup.Model
             else
             {
                 //パラメータ未送信チェック 送信されてないパラメータがあるとダイアログ表示する条件分岐判定
-                if (ServoAmp.GetAmpState() != ServoAmp.ConnectionState.DisConnect)
+                if (ServoAmp.GetAmpState() != AmpState.Disconnected)
                 {
                     //未送信パラメータを調べる
                     foreach (var item in ServoAmp.Parameters.GetAllParameter())
@@ -898,7 +898,7 @@ namespace MotorAutoSetup.Model
                 CloseDialog();
 
                 //処理完了後保存ダイアログ表示 
-                if (Instance.ServoAmp.GetAmpState() != ServoAmp.ConnectionState.DisConnect)
+                if (Instance.ServoAmp.GetAmpState() != AmpState.Disconnected)
                 {
                     //接続時の処理
                     MessageBoxResult selectResult = MessageDialog.ShowDialog(MessageTypes.WarningType4, Resources.MsgCheckSaveParameter, System.Windows.Application.Current.MainWindow);

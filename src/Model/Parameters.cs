@@ -183,7 +183,7 @@ namespace MotorAutoSetup.Model
             {
                 // Numerical parameters are set through NumericValue. All others are set through
                 // DisplayValue.
-                if (pc.InputType == ParametersConfig.EnumInputType.Numerical)
+                if (pc.InputType == ParametersConfig.InputTypes.INT)
                 {
                     pc.NumericValue = pc.SettingValue;
                 }
@@ -212,7 +212,7 @@ namespace MotorAutoSetup.Model
             foreach (ParametersConfig pc in this.parametersConfigList)
             {
                 // Only numerical parameters have a decimal form to refresh.
-                if (pc.InputType == ParametersConfig.EnumInputType.Numerical)
+                if (pc.InputType == ParametersConfig.InputTypes.INT)
                 {
                     pc.UpdateDecimal();
                 }

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using ConetUI.ViewModel;
+using MotorAutoSetup.Common;
 using MotorAutoSetup.Model;
 using MotorAutoSetup.Properties;
 using MotorAutoSetup.View.Dialogs;
@@ -332,7 +333,7 @@ namespace MotorAutoSetup.ViewModel.Dialogs
                     // skipped without any message.
                     if (copyTargetParam != null)
                     {
-                        if (copyTargetParam.InputType == InputType.Numeric)
+                        if (copyTargetParam.InputType == ParametersConfig.InputTypes.INT)
                         {
                             // Numeric targets take the display text through NumericValue; other
                             // types receive the text directly.

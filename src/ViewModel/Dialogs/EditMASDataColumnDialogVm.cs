@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using ConetUI.ViewModel;
+using MotorAutoSetup.Common;
 using MotorAutoSetup.ViewModel.Pages;
 
 namespace MotorAutoSetup.ViewModel.Dialogs

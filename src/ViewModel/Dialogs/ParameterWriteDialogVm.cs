@@ -7,6 +7,7 @@ using System.Windows.Input;
 
 using ConetUI;
 using ConetUI.ViewModel;
+using MotorAutoSetup.Common;
 
 using MotorAutoSetup.Model;
 

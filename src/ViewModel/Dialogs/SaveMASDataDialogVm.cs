@@ -1,5 +1,6 @@
 using ConetUI;
 using ConetUI.ViewModel;
+using MotorAutoSetup.Common;
 using MotorAutoSetup.Model;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using ConetUI.ViewModel;
 using MotorAutoSetup.Common;
 using MotorAutoSetup.Model;
-using MotorAutoSetup.TuningGlobal;
 using System;
 using System.Collections.Generic;
 using System.Threading;

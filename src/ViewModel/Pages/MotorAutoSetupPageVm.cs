@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using ConetUI;
 using ConetUI.ViewModel;
+using MotorAutoSetup.Common;
 using MotorAutoSetup.Model;
 
 using System.Windows;

@@ -7,7 +7,6 @@ using System.Threading;
 using ConetUI;
 using ConetUI.ViewModel;
 using MotorAutoSetup.Common;
-using MotorAutoSetup.ViewModel.Pages.ParamItems;
 
 namespace MotorAutoSetup.ViewModel.Pages
 {

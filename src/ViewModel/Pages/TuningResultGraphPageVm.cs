@@ -1,10 +1,8 @@
-using ConetUI.Interface;
 using ConetUI.ViewModel;
 using MotorAutoSetup.Common;
 using MotorAutoSetup.Model;
 using MotorAutoSetup.Properties;
 using MotorAutoSetup.ViewModel.Items;
-using MotorAutoSetup.ViewModel.Pages.Modal;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace HostExample
+{
+    public partial class App : Application
+    {
+    }
+}
