@@ -28,6 +28,7 @@ namespace Conet.Manager
         private int pollsLeft;
         private int information;
         private int commandPercent;
+        private bool lastWasInitial;
 
         public SimulatedAmplifier()
         {
@@ -78,11 +79,14 @@ namespace Conet.Manager
         {
             if (request[0] == 0)
             {
-                // The initial frame releases any run and leaves the amplifier waiting.
+                // The initial frame releases any run and leaves the amplifier waiting; only the
+                // request right after it starts a run.
                 status = StatusWaiting;
                 information = 0;
+                lastWasInitial = true;
+                return Answer();
             }
-            else if (status == StatusWaiting)
+            if (status == StatusWaiting && lastWasInitial)
             {
                 status = StatusExecute;
                 mode = request[0];
@@ -100,6 +104,20 @@ namespace Conet.Manager
                     ram[(9, 21)] = CsPhase;
                 }
             }
+            lastWasInitial = false;
+            return Answer();
+        }
+
+        /// <summary>
+        /// 実行中の動作を中断して待機に戻る（サーボオフなど）
+        /// </summary>
+        public void Abort()
+        {
+            status = StatusWaiting;
+        }
+
+        private int[] Answer()
+        {
             int errCode = status == StatusError ? 128 : 0;
             return new[] { status, errCode, information, (int)Math.Round(BusVoltage() - CommandCurrent() * Resistance) };
         }
