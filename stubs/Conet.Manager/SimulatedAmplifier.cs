@@ -139,20 +139,25 @@ namespace Conet.Manager
         }
 
         /// <summary>
-        /// 疑似ランダムの電圧入力と、モータ巻線（抵抗とインダクタンス）を流れる電流[mA]の出力
+        /// 疑似ランダムの電圧入力[0.01V]と、モータ巻線（抵抗とインダクタンス）を流れる電流[0.01A]の出力
         /// </summary>
         public void FftData(int amplitude, int dataNum, double samplePeriod, out double[] input, out double[] output)
         {
             input = new double[dataNum];
             output = new double[dataNum];
             double current = 0;
+            double detected = 0;
             uint lfsr = 0xACE1u;
             for (int i = 0; i < dataNum; i++)
             {
                 lfsr = (lfsr >> 1) ^ (uint)(-(int)(lfsr & 1u) & 0xB400u);
-                input[i] = ((lfsr & 1u) == 0 ? -1 : 1) * amplitude * BusVoltage() / 100.0;
-                output[i] = current * 1000.0;
-                current += samplePeriod / (Inductance / 1000.0) * (input[i] - Resistance * current);
+                double voltage = ((lfsr & 1u) == 0 ? -1 : 1) * amplitude * BusVoltage() / 100.0;
+                input[i] = voltage * 100.0;
+                // The current is detected one sample late, so the output lags the input by two
+                // samples in all.
+                output[i] = detected * 100.0;
+                detected = current;
+                current += samplePeriod / (Inductance / 1000.0) * (voltage - Resistance * current);
             }
         }
 
