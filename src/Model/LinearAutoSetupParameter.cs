@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Xml.Serialization;
 
 namespace MotorAutoSetup.Model
 {
@@ -191,6 +192,7 @@ namespace MotorAutoSetup.Model
         /// <summary>
         /// CS変化量の選択肢（表示用）
         /// </summary>
+        [XmlIgnore]
         public string[] DisplayItems { get; private set; }
 
         /// <summary>
