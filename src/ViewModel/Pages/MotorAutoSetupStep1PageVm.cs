@@ -9,10 +9,6 @@ namespace MotorAutoSetup.ViewModel.Pages
     /// </summary>
     public class MotorAutoSetupStep1PageVm : MotorAutoSetupStepPageBase
     {
-        private bool isOverlay;
-
-        private string overlayText;
-
         /// <summary>
         /// コンストラクタ
         /// </summary>
@@ -70,26 +66,6 @@ namespace MotorAutoSetup.ViewModel.Pages
                     }
                 }
                 OnPropertyChanged(() => SupportInputMagneticPolePitch);
-            }
-        }
-
-        public override bool IsOverlay
-        {
-            get { return isOverlay; }
-            set
-            {
-                isOverlay = value;
-                OnPropertyChanged(() => IsOverlay);
-            }
-        }
-
-        public override string OverlayText
-        {
-            get { return overlayText; }
-            set
-            {
-                overlayText = value;
-                OnPropertyChanged(() => OverlayText);
             }
         }
     }

@@ -13,10 +13,6 @@ namespace MotorAutoSetup.ViewModel.Pages
     /// </summary>
     public class MotorAutoSetupTuningResultPageVm : MotorAutoSetupStepPageBase
     {
-        private bool isOverlay;
-
-        private string overlayText;
-
         /// <summary>
         /// コンストラクタ
         /// </summary>
@@ -42,26 +38,6 @@ namespace MotorAutoSetup.ViewModel.Pages
         public DelegateCommand EditColumnCommand { get; }
 
         public DelegateCommand SaveFilesCommand { get; }
-
-        public override bool IsOverlay
-        {
-            get { return isOverlay; }
-            set
-            {
-                isOverlay = value;
-                OnPropertyChanged(() => IsOverlay);
-            }
-        }
-
-        public override string OverlayText
-        {
-            get { return overlayText; }
-            set
-            {
-                overlayText = value;
-                OnPropertyChanged(() => OverlayText);
-            }
-        }
 
         public override void Shown()
         {
