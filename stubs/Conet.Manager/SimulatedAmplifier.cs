@@ -41,13 +41,13 @@ namespace Conet.Manager
             }
         }
 
-        public string ProductNumber { get; set; } = "SIM-200A";
+        public string ProductNumber { get; } = "SIM-200A";
 
         /// <summary>入力電圧コード（768: 200V系）</summary>
-        public long InputVoltageCode { get; set; } = 768;
+        public long InputVoltageCode { get; } = 768;
 
         /// <summary>キャリア周波数コード（1: 12kHz）</summary>
-        public long CarrierFrequencyCode { get; set; } = 1;
+        public long CarrierFrequencyCode { get; } = 1;
 
         /// <summary>モータ巻線抵抗 [Ω]</summary>
         public double Resistance { get; set; } = 2.0;
@@ -56,7 +56,7 @@ namespace Conet.Manager
         public double Inductance { get; set; } = 5.0;
 
         /// <summary>スケール方向が逆か（スケール方向推定の結果）</summary>
-        public bool ScaleReversed { get; set; } = true;
+        public bool ScaleReversed { get; } = true;
 
         /// <summary>CS相（スケール方向推定の結果）</summary>
         public long CsPhase { get; set; } = 120;
