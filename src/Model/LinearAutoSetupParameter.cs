@@ -64,7 +64,7 @@ namespace MotorAutoSetup.Model
 
         private StopPulSelects stopPulseSelect = StopPulSelects.Auto;
         private bool twoPhaseLockFlag = true;
-        private bool mechanicalEndState;
+        private bool mechanicalEndState = true;
         private int amountOfCSChange = 450;
         private int selectedIndex;
         private int commandCurrentPercentOpeSet = 100;

@@ -72,5 +72,20 @@ namespace MotorAutoSetup.Tests
             Assert.Equal(300000, manager.ServoAmp.Parameters.GetParameter(9, 30).DisplayValue);
             manager.SupportInputMagneticPolePitch = 0;
         }
+
+        [Fact]
+        public void AResetOfTheSetsRefreshesStep2sTuningBox()
+        {
+            TestAmp.Connect();
+            var amp = MotorAutoSetupManager.Instance.ServoAmp;
+            var page = new MotorAutoSetupStep2PageVm();
+            amp.LinearAutoSetupParameterStep2.CommandCurrentPercentOpeSet = 40;
+            var changed = new System.Collections.Generic.List<string>();
+            page.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            amp.InitLinearAutoSetupParameter();
+            Assert.Contains(nameof(page.LinearAutoSetupParameter), changed);
+            Assert.Equal(100, page.LinearAutoSetupParameter.CommandCurrentPercentOpeSet);
+        }
     }
 }

@@ -37,6 +37,8 @@ namespace MotorAutoSetup.ViewModel.Pages
             StopTuningCommand = new DelegateCommand(StopTuningCommandExecute);
             amp.ReceiveAutoTuningEventHandler -= ReceiveAutoTuningEvent;
             amp.ReceiveAutoTuningEventHandler += ReceiveAutoTuningEvent;
+            LinearAutoSetupParameter.LinearAutoSetupParameterSelectChangeEventHandler -= UpdatedSelectLinearAutoSetupParameter;
+            LinearAutoSetupParameter.LinearAutoSetupParameterSelectChangeEventHandler += UpdatedSelectLinearAutoSetupParameter;
         }
 
         /// <summary>
@@ -82,6 +84,11 @@ namespace MotorAutoSetup.ViewModel.Pages
         private void ReceiveAutoTuningEvent(object sender, ServoAmp.TuningStatus tuningStatus)
         {
             OnPropertyChanged(() => IsTuning);
+        }
+
+        private void UpdatedSelectLinearAutoSetupParameter()
+        {
+            OnPropertyChanged(() => LinearAutoSetupParameter);
         }
 
         private async void StartTuningCommandExecute()
