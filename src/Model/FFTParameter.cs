@@ -460,8 +460,7 @@ namespace MotorAutoSetup.Model
             }
 
             kt = 0;
-            // Counts samples within ±200. Zero passes both tests and counts twice, and the last
-            // sample is not examined.
+            // Counts samples within ±200, each once. The last sample is not examined.
             for (i = 0; i < (this.DataNum - 1); i++)
             {
                 if (this.OriginalOutput[i] >= 0 && this.OriginalOutput[i] < 200)
@@ -469,7 +468,7 @@ namespace MotorAutoSetup.Model
                     kt = kt + 1;
                 }
 
-                if (this.OriginalOutput[i] >= -200 && this.OriginalOutput[i] <= 0)
+                if (this.OriginalOutput[i] >= -200 && this.OriginalOutput[i] < 0)
                 {
                     kt = kt + 1;
                 }

@@ -710,15 +710,15 @@ namespace MotorAutoSetup.Model
         /// </summary>
         public void UpdeteTuningResultGraph()
         {
-            // In both loops selectGridNum is set to the list position, starting at 0, before
-            // handlers run, and each handler reads it.
+            // In both loops selectGridNum is set to the column's wave index before handlers run,
+            // and each handler reads it.
             int tempIndex = -1;
 
             foreach (var item in ColumnDataSourceList)
             {
                 tempIndex++;
 
-                selectGridNum = tempIndex;
+                selectGridNum = item.MASFileData.WaveGraphics.Index;
                 if (item.IsSelected)
                 {
                     ReceiveDeleteGraphDataEventHandler?.Invoke();
@@ -734,7 +734,7 @@ namespace MotorAutoSetup.Model
             foreach (var item in ColumnDataSourceList)
             {
                 ++tempIndex;
-                selectGridNum = tempIndex;
+                selectGridNum = item.MASFileData.WaveGraphics.Index;
 
                 // The live "connecting" column is not re-added here.
                 if (item.ColumnName == Resources.MsgConnecting)
@@ -817,7 +817,8 @@ namespace MotorAutoSetup.Model
             var cnt = System.Windows.Application.Current.MainWindow.OwnedWindows.Count;
             if (cnt > 0)
             {
-                for (var i = 0; i < cnt; i++)
+                // From the last down, as each Close takes the window out of the list.
+                for (var i = cnt - 1; i >= 0; i--)
                 {
                     if (System.Windows.Application.Current.MainWindow.OwnedWindows[i] is MessageDialog)
                     {

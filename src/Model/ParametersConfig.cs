@@ -243,10 +243,18 @@ namespace MotorAutoSetup.Model
             }
             set
             {
-                // This reverses the scaling from display units back to the stored count; for
-                // example 1.23 / 0.01 rounds to 123. Math.Round uses banker's rounding, so a value
-                // lying exactly halfway goes to the even count.
-                NumericValue = (long)Math.Round(value / IncreaseValue, 0);
+                // In decimal display this reverses the scaling from display units back to the
+                // stored count; for example 1.23 / 0.01 rounds to 123. Math.Round uses banker's
+                // rounding, so a value lying exactly halfway goes to the even count. Otherwise the
+                // entry is the count itself.
+                if (MotorAutoSetupManager.Instance.IsDecimal)
+                {
+                    NumericValue = (long)Math.Round(value / IncreaseValue, 0);
+                }
+                else
+                {
+                    NumericValue = (long)value;
+                }
             }
         }
         /// <summary>

@@ -66,6 +66,9 @@ namespace MotorAutoSetup.Tests
             }
             Assert.Equal("456", param.DisplayValueString);
             Assert.Equal("Pr9.02 磁極ピッチ [0.01mm]", param.Label);
+            // Without decimal display the entry is the raw count.
+            param.DoubleNumericValue = 789;
+            Assert.Equal(789, param.DisplayValue);
         }
 
         [Fact]

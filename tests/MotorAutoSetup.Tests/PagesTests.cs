@@ -27,8 +27,8 @@ namespace MotorAutoSetup.Tests
             var graph = new TuningResultGraphPageVm(false);
             Assert.Equal(new[] { Properties.Resources.MsgConnecting, "a", "b" }, page.ViewColumns.Select(c => c.ColumnName));
 
-            page.ViewColumns[1].IsSelected = true;
             page.ViewColumns[2].IsSelected = true;
+            page.ViewColumns[1].IsSelected = true;
             var lines = graph.PlotGraph.PlotModel.Series.Cast<LineSeries>().ToList();
             Assert.Equal(4, lines.Count);
             Assert.Equal(new[] { 10.0, 20.0 }, lines.Where(l => ((string)l.Tag).StartsWith("Lreal")).Select(l => l.Points[0].Y).OrderBy(y => y));
@@ -42,6 +42,15 @@ namespace MotorAutoSetup.Tests
             page.ViewColumns[2].RealColorName = "緑";
             Assert.Equal(OxyColors.Green, lines.Single(l => ((string)l.Tag).StartsWith("Lreal")).Color);
             Assert.Equal(OxyColors.Blue, lines.Single(l => ((string)l.Tag).StartsWith("Lcommand")).Color);
+
+            // A refresh of the page redraws the checked column by its wave index, not its place.
+            manager.UpdeteTuningResultGraph();
+            lines = graph.PlotGraph.PlotModel.Series.Cast<LineSeries>().ToList();
+            Assert.Equal(2, lines.Count);
+            Assert.All(lines, l => Assert.Equal(20.0, l.Points[0].Y));
+            // A binding may set the two-phase lock's enabled state; it stays taken from Pr9.00.
+            graph.WaveTwoPhaseLockDisplayState = false;
+            Assert.True(graph.WaveTwoPhaseLockDisplayState);
 
             // A reloaded list keeps the columns and their checks.
             manager.MASFileList.Add(File("c", 300));

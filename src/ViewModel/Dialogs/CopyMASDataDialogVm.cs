@@ -312,7 +312,7 @@ namespace MotorAutoSetup.ViewModel.Dialogs
             this.ShowSplashDialogEvent?.Invoke(this, eventArgs);
 
             // コピー実行
-            await Task.Run(() =>
+            var copyTask = Task.Run(() =>
             {
                 // 開始時刻から最小表示時間以上表示するように表示時間を計測
                 DateTime startTime = DateTime.Now;
@@ -364,11 +364,20 @@ namespace MotorAutoSetup.ViewModel.Dialogs
                 }
 
             });
+            try
+            {
+                await copyTask;
+            }
+            catch (Exception)
+            {
+                // An error in the copy, such as a source with fewer than three sets, fails it.
+                copyResult = false;
+            }
 
             // スプラッシュ画面を終了する
             this.CloseSplashDialogEvent?.Invoke(this, null);
 
-            // copyResult is never changed from true, so the failure branch below is never taken.
+            // copyResult is false only when the copy threw; then the failure message is shown.
             if (copyResult == true)
             {
                 //[はい]ボタンが押された場合、「アンプ情報書込」ダイアログへ遷移する。

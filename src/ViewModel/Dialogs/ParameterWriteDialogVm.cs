@@ -262,12 +262,8 @@ namespace MotorAutoSetup.ViewModel.Dialogs
                 }
             });
 
-            // The splash closes only when the amplifier reports Ready; in any other state it stays
-            // open.
-            if (this.amp.GetAmpState() == AmpState.Ready)
-            {
-                CloseSplashDialogEvent?.Invoke(this, null);
-            }
+            // The splash closes whatever the amplifier's state, before the result dialogs.
+            CloseSplashDialogEvent?.Invoke(this, null);
 
             if (ret)
             {

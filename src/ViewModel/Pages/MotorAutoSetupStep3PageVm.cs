@@ -495,8 +495,8 @@ namespace MotorAutoSetup.ViewModel.Pages
 
         private void UpdatedMotorTypeParametersConfig_Pr9_00(ParametersConfig param)
         {
-            // Motor type 3 forces manual tuning, and the unit and name texts that depend on motor
-            // type are refreshed.
+            // Motor type 3 forces manual tuning, and the unit and name texts and the linear-only
+            // visibility that depend on motor type are refreshed.
             if (param.DisplayValue == 3)
             {
                 this.TuningMethod = TuningMethodType.ManualTuning;
@@ -504,6 +504,7 @@ namespace MotorAutoSetup.ViewModel.Pages
             this.OnPropertyChanged("CSSpeedUnit");
             this.OnPropertyChanged("ThrustCommandChangeTimeName");
             this.OnPropertyChanged("ThrustCommandValueName");
+            this.OnPropertyChanged("LinearFlag");
         }
         /// <summary>
         /// Runs after the radio selection has changed; with motor type 3 it shows an error and

@@ -199,9 +199,8 @@ namespace MotorAutoSetup.ViewModel.Pages
             }
             set
             {
-                // Assigning the property to itself calls this setter again without end, so any
-                // assignment overflows the stack.
-                WaveTwoPhaseLockDisplayState = value;
+                // The state is always computed from Pr9.00, so an assignment only asks the view to
+                // read it again.
                 OnPropertyChanged(() => WaveTwoPhaseLockDisplayState);
             }
         }
@@ -706,11 +705,14 @@ namespace MotorAutoSetup.ViewModel.Pages
             }
             // Index 0 marks the live measurement; its redraw clears all overlay lines first.
             amp.WaveGraphics.Index = 0;
-            // Plot and list changes happen on the worker thread here, not through the dispatcher.
-            RecreateGraphData(amp.WaveGraphics);
-            //グラフ軸調整
-            UpdateAxisRange();
-            PlotGraph.PlotModel.InvalidatePlot(updateData: true);
+            // Plot and list changes go through the dispatcher, on the thread the graph events use.
+            Application.Current.Dispatcher.Invoke(new Action(() =>
+            {
+                RecreateGraphData(amp.WaveGraphics);
+                //グラフ軸調整
+                UpdateAxisRange();
+                PlotGraph.PlotModel.InvalidatePlot(updateData: true);
+            }));
             return;
         }
 
