@@ -712,12 +712,8 @@ namespace MotorAutoSetup.Model
         {
             // In both loops selectGridNum is set to the column's wave index before handlers run,
             // and each handler reads it.
-            int tempIndex = -1;
-
             foreach (var item in ColumnDataSourceList)
             {
-                tempIndex++;
-
                 selectGridNum = item.MASFileData.WaveGraphics.Index;
                 if (item.IsSelected)
                 {
@@ -729,11 +725,8 @@ namespace MotorAutoSetup.Model
             // added back in list order.
             UpdateGraphDataEventHandler?.Invoke();
 
-            tempIndex = -1;
-
             foreach (var item in ColumnDataSourceList)
             {
-                ++tempIndex;
                 selectGridNum = item.MASFileData.WaveGraphics.Index;
 
                 // The live "connecting" column is not re-added here.
