@@ -14,14 +14,14 @@ namespace MotorAutoSetup.Model
         public DifferenceParameter(ParametersConfig parameter)
         {
             this.IsSelected = true;
-            this.Assrotment = parameter.Assort;
+            this.Assort = parameter.Assort;
             this.No = parameter.No;
             this.ParameterName = parameter.Name;
             this.DisplayParameterValue = parameter.DisplayValue;
             this.SettingParameterValue = parameter.SettingValue;
             this.DisplayParameterString = this.ValueToDisplayString(parameter);
             this.SettingParameterString = this.ValueToSettingString(parameter);
-            this.DisplayParamterNo = parameter.ParameterDisplayCode;
+            this.DisplayParameterNo = parameter.ParameterDisplayCode;
         }
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace MotorAutoSetup.Model
         /// <summary>
         /// パラメータ番号（クラス）
         /// </summary>
-        public int Assrotment
+        public int Assort
         { get; private set; }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace MotorAutoSetup.Model
         /// <summary>
         /// 表示用パラメータ番号
         /// </summary>
-        public string DisplayParamterNo
+        public string DisplayParameterNo
         { get; }
 
         /// <summary>

@@ -87,7 +87,7 @@ namespace MotorAutoSetup.Model
         {
             get
             {
-                return (this.linearAutoSetupData.InfomationData);
+                return (this.linearAutoSetupData.InformationData);
             }
         }
 

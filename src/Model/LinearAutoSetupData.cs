@@ -71,7 +71,7 @@ namespace MotorAutoSetup.Model
         /// <summary>
         /// 情報コード
         /// </summary>
-        public byte InfomationData { get; private set; }
+        public byte InformationData { get; private set; }
 
         public void SetInitial()
         {
@@ -91,9 +91,9 @@ namespace MotorAutoSetup.Model
 
         public int GetQvoltage() => qvoltage;
 
-        public TwoPhaseLockInfo GetTwoPhaseLockInfo() => (TwoPhaseLockInfo)InfomationData;
+        public TwoPhaseLockInfo GetTwoPhaseLockInfo() => (TwoPhaseLockInfo)InformationData;
 
-        public ScaleDirectionInfo GetScaleDirectionInfo() => (ScaleDirectionInfo)InfomationData;
+        public ScaleDirectionInfo GetScaleDirectionInfo() => (ScaleDirectionInfo)InformationData;
 
         /// <summary>
         /// 送信フレーム [モード, 設定値...]
@@ -113,7 +113,7 @@ namespace MotorAutoSetup.Model
         {
             status = (Status)frame[0];
             ErrCode = (byte)frame[1];
-            InfomationData = (byte)frame[2];
+            InformationData = (byte)frame[2];
             qvoltage = frame[3];
         }
 

@@ -33,7 +33,7 @@ namespace MotorAutoSetup.Model
         /// <summary>
         /// 停止パルスの選択
         /// </summary>
-        public enum StopPulSelects
+        public enum StopPulseSelects
         {
             Auto = 0,
             Fixed = 1,
@@ -62,7 +62,7 @@ namespace MotorAutoSetup.Model
 
         #region メンバー変数
 
-        private StopPulSelects stopPulseSelect = StopPulSelects.Auto;
+        private StopPulseSelects stopPulseSelect = StopPulseSelects.Auto;
         private bool twoPhaseLockFlag = true;
         private bool mechanicalEndState = true;
         private int amountOfCSChange = 450;
@@ -94,7 +94,7 @@ namespace MotorAutoSetup.Model
         /// <summary>
         /// 停止パルスの選択
         /// </summary>
-        public StopPulSelects StopPulseSelect
+        public StopPulseSelects StopPulseSelect
         {
             get { return stopPulseSelect; }
             set { stopPulseSelect = value; Changed(); }

@@ -80,7 +80,7 @@ namespace MotorAutoSetup.Model
 
         private WriteEepromDialog writeEepromDialog;
 
-        private bool isdecimal;
+        private bool isDecimal;
 
         private int waveIndex = 1;
 
@@ -230,11 +230,11 @@ namespace MotorAutoSetup.Model
         {
             get
             {
-                return isdecimal;
+                return isDecimal;
             }
             set
             {
-                isdecimal = value;
+                isDecimal = value;
                 // The current drive parameters and every loaded file's parameters are refreshed,
                 // so all views switch between decimal and raw display together.
                 ServoAmp.Parameters.UpdateParameterDecimalDisplay();
@@ -580,24 +580,24 @@ namespace MotorAutoSetup.Model
             var resolutionOfPr009 = ServoAmp.Parameters.GetParameter(9, 1);
             var supportInputMagneticPolePitch = SupportInputMagneticPolePitch;
 
-            long SupportInputPuleseMakinetPole;
+            long supportInputPulsePerMagneticPole;
             // A missing Pr9-01, a zero resolution, or a zero pitch all give 0, which also avoids
             // dividing by zero.
             if (resolutionOfPr009 == null)
             {
-                SupportInputPuleseMakinetPole = 0;
+                supportInputPulsePerMagneticPole = 0;
             }
             else if (resolutionOfPr009.DisplayValue == 0 || supportInputMagneticPolePitch == 0)
             {
-                SupportInputPuleseMakinetPole = 0;
+                supportInputPulsePerMagneticPole = 0;
             }
             else
             {
                 // Pitch divided by resolution, scaled by 1,000,000 and truncated. Example: pitch
                 // 30, resolution 5 gives 6,000,000.
-                SupportInputPuleseMakinetPole = (long)((double)supportInputMagneticPolePitch / resolutionOfPr009.DisplayValue * 1000 * 1000);
+                supportInputPulsePerMagneticPole = (long)((double)supportInputMagneticPolePitch / resolutionOfPr009.DisplayValue * 1000 * 1000);
             }
-            return SupportInputPuleseMakinetPole;
+            return supportInputPulsePerMagneticPole;
         }
         /// <summary>
         /// サポート入力１磁極数値と入力値が範囲外かを判定する
@@ -708,7 +708,7 @@ namespace MotorAutoSetup.Model
         /// <summary>
         /// Tuning Result画面にてデータセレクトが現在のカラム数以下のカラムデータの状態にして、グラフ更新させて、選択されたカラムを再表示する
         /// </summary>
-        public void UpdeteTuningResultGraph()
+        public void UpdateTuningResultGraph()
         {
             // In both loops selectGridNum is set to the column's wave index before handlers run,
             // and each handler reads it.

@@ -232,11 +232,11 @@ namespace MotorAutoSetup.Model
             DifferenceParameters.RebootFlag = false;
             foreach (var diff in targets)
             {
-                if (!link.WriteEeprom(diff.Assrotment, diff.No))
+                if (!link.WriteEeprom(diff.Assort, diff.No))
                 {
                     return false;
                 }
-                if ((Parameters.GetParameter(diff.Assrotment, diff.No).Attrib & DifferenceParameters.AttribReboot) != 0)
+                if ((Parameters.GetParameter(diff.Assort, diff.No).Attrib & DifferenceParameters.AttribReboot) != 0)
                 {
                     DifferenceParameters.RebootFlag = true;
                 }

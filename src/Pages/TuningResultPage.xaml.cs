@@ -14,7 +14,7 @@ namespace MotorAutoSetup.Pages
             // The graph page builds its own view model; the measurement button stays hidden here.
             GraphHost.Content = new TuningResultGraphPage(false);
             // Each time the page is shown its new graph is redrawn with the selected columns.
-            Loaded += (sender, e) => MotorAutoSetupManager.Instance.UpdeteTuningResultGraph();
+            Loaded += (sender, e) => MotorAutoSetupManager.Instance.UpdateTuningResultGraph();
         }
     }
 }

@@ -103,7 +103,7 @@ namespace MotorAutoSetup.Tests
             var diff = new DifferenceParameter(param);
             Assert.Equal("A", diff.DisplayParameterString);
             Assert.Equal("9", diff.SettingParameterString);
-            Assert.Equal("Pr9.00", diff.DisplayParamterNo);
+            Assert.Equal("Pr9.00", diff.DisplayParameterNo);
         }
 
         [Theory]

@@ -44,7 +44,7 @@ namespace MotorAutoSetup.Tests
             Assert.Equal(OxyColors.Blue, lines.Single(l => ((string)l.Tag).StartsWith("Lcommand")).Color);
 
             // A refresh of the page redraws the checked column by its wave index, not its place.
-            manager.UpdeteTuningResultGraph();
+            manager.UpdateTuningResultGraph();
             lines = graph.PlotGraph.PlotModel.Series.Cast<LineSeries>().ToList();
             Assert.Equal(2, lines.Count);
             Assert.All(lines, l => Assert.Equal(20.0, l.Points[0].Y));

@@ -30,7 +30,7 @@ namespace MotorAutoSetup.Tests
             amp.Parameters.GetParameter(9, 7).NumericValue = 800;
             Assert.True(amp.DifferenceParameters.UpdateWriteDifferenceParameterList());
             var diff = Assert.Single(amp.DifferenceParameters.WriteDifferenceParameterList);
-            Assert.Equal("Pr9.07", diff.DisplayParamterNo);
+            Assert.Equal("Pr9.07", diff.DisplayParameterNo);
 
             Assert.True(amp.SendParameters(new List<ParametersConfig> { amp.Parameters.GetParameter(9, 7) }));
             Assert.Equal(800, sim.Ram(9, 7));

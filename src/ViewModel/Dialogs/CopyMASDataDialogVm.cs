@@ -44,7 +44,7 @@ namespace MotorAutoSetup.ViewModel.Dialogs
         #region プロパティ
 
         /// <summary>タイトルプロパティ</summary>
-        public string Title { get { return Properties.Resources.MsgFileDiarogTitle; } }
+        public string Title { get { return Properties.Resources.MsgFileDialogTitle; } }
 
         /// <summary>コンボボックス(コピー元ファイル)項目</summary>
         public List<string> OriginalFileItems
@@ -75,8 +75,8 @@ namespace MotorAutoSetup.ViewModel.Dialogs
         }
 
         /// <summary>コピー対象アンプ選択項目</summary>
-        private List<AssrotmentItem> copyTargetAmpItems = new List<AssrotmentItem>();
-        public List<AssrotmentItem> CopyTargetAmpItems
+        private List<AssortmentItem> copyTargetAmpItems = new List<AssortmentItem>();
+        public List<AssortmentItem> CopyTargetAmpItems
         {
             get { return this.copyTargetAmpItems; }
             set
@@ -87,8 +87,8 @@ namespace MotorAutoSetup.ViewModel.Dialogs
         }
 
         /// <summary>コピー対象アンプ選択項目設定値(先頭16件)</summary>
-        private List<AssrotmentItem> copyTargetAmpFirstHalfItems = new List<AssrotmentItem>();
-        public List<AssrotmentItem> CopyTargetAmpFirstHalfItems
+        private List<AssortmentItem> copyTargetAmpFirstHalfItems = new List<AssortmentItem>();
+        public List<AssortmentItem> CopyTargetAmpFirstHalfItems
         {
             get { return this.copyTargetAmpFirstHalfItems; }
             set
@@ -99,8 +99,8 @@ namespace MotorAutoSetup.ViewModel.Dialogs
         }
 
         /// <summary>コピー対象アンプ選択項目設定値(17件目～32件目)</summary>
-        private List<AssrotmentItem> copyTargetAmpLatterHalfItems = new List<AssrotmentItem>();
-        public List<AssrotmentItem> CopyTargetAmpLatterHalfItems
+        private List<AssortmentItem> copyTargetAmpLatterHalfItems = new List<AssortmentItem>();
+        public List<AssortmentItem> CopyTargetAmpLatterHalfItems
         {
             get { return this.copyTargetAmpLatterHalfItems; }
             set
@@ -219,15 +219,15 @@ namespace MotorAutoSetup.ViewModel.Dialogs
         /// </summary>
         public void InitCopyTargetAmpItems()
         {
-            List<AssrotmentItem> items = new List<AssrotmentItem>();
+            List<AssortmentItem> items = new List<AssortmentItem>();
             // Only one target item is built, labelled with the connecting message, and its select
             // event feeds the recount.
-            items.Add(new AssrotmentItem(
+            items.Add(new AssortmentItem(
                          Properties.Resources.MsgConnecting)
             { ChangeSelectEvent = this.ChangeCopyTargetAmpSelectEvent });
             this.CopyTargetAmpItems = items;
 
-            List<AssrotmentItem> tmpItems = new List<AssrotmentItem>();
+            List<AssortmentItem> tmpItems = new List<AssortmentItem>();
             // The flat list is split into two groups of up to 16 items each. With the single item
             // built above, the first group holds 1 item and the second group holds none.
             for (int assort = 0; assort < 16; assort++)
@@ -239,7 +239,7 @@ namespace MotorAutoSetup.ViewModel.Dialogs
             }
             this.CopyTargetAmpFirstHalfItems = tmpItems;
 
-            tmpItems = new List<AssrotmentItem>();
+            tmpItems = new List<AssortmentItem>();
             for (int assort = 16; assort < 32; assort++)
             {
                 if (this.CopyTargetAmpItems.Count > assort)

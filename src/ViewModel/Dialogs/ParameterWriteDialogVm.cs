@@ -81,7 +81,7 @@ namespace MotorAutoSetup.ViewModel.Dialogs
         {
             get
             {
-                return Properties.Resources.MsgParameterWriteDiarogTitle;
+                return Properties.Resources.MsgParameterWriteDialogTitle;
             }
         }
 
@@ -246,7 +246,7 @@ namespace MotorAutoSetup.ViewModel.Dialogs
                 {
                     // 送信対象のパラメータを抜き出し
                     var paramConf = MotorAutoSetupManager.Instance.ServoAmp.Parameters.GetAllParameter()
-                            .Where(x => x.Assort == diff.Assrotment && x.No == diff.No).FirstOrDefault();
+                            .Where(x => x.Assort == diff.Assort && x.No == diff.No).FirstOrDefault();
 
                     sendParamList.Add(paramConf);
                 }

@@ -24,7 +24,7 @@ namespace MotorAutoSetup.ViewModel.Dialogs
         public class SaveMASFileData : ViewModelBase
         {
             public delegate void ChangedSaveTargetEvent(object sender, EventArgs e);
-            public event ChangedSaveTargetEvent ChangedSaveTargetEventHander;
+            public event ChangedSaveTargetEvent ChangedSaveTargetEventHandler;
 
             private bool isSaveTarget;
 
@@ -52,7 +52,7 @@ namespace MotorAutoSetup.ViewModel.Dialogs
                     this.OnPropertyChanged(() => this.IsSaveTarget);
 
                     // 選択状況の変化通知
-                    ChangedSaveTargetEventHander?.Invoke(this, null);
+                    ChangedSaveTargetEventHandler?.Invoke(this, null);
                 }
             }
 
@@ -128,7 +128,7 @@ namespace MotorAutoSetup.ViewModel.Dialogs
         {
             get
             {
-                return Properties.Resources.MsgFileSaveDiarog;
+                return Properties.Resources.MsgFileSaveDialog;
             }
         }
 
@@ -310,8 +310,8 @@ namespace MotorAutoSetup.ViewModel.Dialogs
                 var data = new SaveMASFileData(masFileData);
 
                 // イベントハンドラを設定
-                data.ChangedSaveTargetEventHander -= ChangedSaveTargetEvent;
-                data.ChangedSaveTargetEventHander += ChangedSaveTargetEvent;
+                data.ChangedSaveTargetEventHandler -= ChangedSaveTargetEvent;
+                data.ChangedSaveTargetEventHandler += ChangedSaveTargetEvent;
 
                 // リストに追加
                 this.SaveMASFileDataList.Add(data);

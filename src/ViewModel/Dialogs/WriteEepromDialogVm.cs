@@ -88,7 +88,7 @@ namespace MotorAutoSetup.ViewModel.Dialogs
             get
             {
                 // モーター・アンプ共通のタイトルを選択
-                return Properties.Resources.parameterwritedialogRomOnly;
+                return Properties.Resources.ParameterWriteDialogRomOnly;
             }
         }
 

@@ -194,7 +194,7 @@ namespace MotorAutoSetup.ViewModel.Pages
 
 
 
-        public LinearAutoSetupParameter.StopPulSelects StopPulseConfig
+        public LinearAutoSetupParameter.StopPulseSelects StopPulseConfig
         {
             get
             {

@@ -45,14 +45,14 @@ namespace MotorAutoSetup.ViewModel.Pages
                 OnPropertyChanged(() => Overshoot);
             }
         }
-        public bool WaveTwoPhaseLockValidfalg
+        public bool WaveTwoPhaseLockValidFlag
         {
             get { return LinearAutoSetupParameter.TwoPhaseLockFlag; }
             set
             {
                 LinearAutoSetupParameter.TwoPhaseLockFlag = value;
                 OnPropertyChanged(() => LinearAutoSetupParameter);
-                OnPropertyChanged(() => WaveTwoPhaseLockValidfalg);
+                OnPropertyChanged(() => WaveTwoPhaseLockValidFlag);
             }
         }
         public bool MechanicalEndCollisionWaveFlag
@@ -74,7 +74,7 @@ namespace MotorAutoSetup.ViewModel.Pages
                 OnPropertyChanged(() => IsOverlay);
             }
         }
-        public StopPulSelects StopPulseConfig
+        public StopPulseSelects StopPulseConfig
         {
             get { return LinearAutoSetupParameter.StopPulseSelect; }
             set
@@ -382,20 +382,20 @@ namespace MotorAutoSetup.ViewModel.Pages
             }
 
             //停止方法の値設定
-            if (StopPulseConfig == StopPulSelects.Auto)
+            if (StopPulseConfig == StopPulseSelects.Auto)
             {
-                LinearAutoSetupParameter.StopPulseSelect = StopPulSelects.Auto;
+                LinearAutoSetupParameter.StopPulseSelect = StopPulseSelects.Auto;
             }
             else
             {
-                LinearAutoSetupParameter.StopPulseSelect = StopPulSelects.Fixed;
+                LinearAutoSetupParameter.StopPulseSelect = StopPulseSelects.Fixed;
             }
 
             // 位相推定[Pr9.00]の取得
             ParametersConfig phaseEstimatio = amp.Parameters.GetParameter(9, 0);
 
             // 位相推定[Pr9.00]35401.vcm速度感応速度偏差検出 or 本チェックボックスが無効の場合
-            if (phaseEstimatio.DisplayValue == 0x03 || !WaveTwoPhaseLockValidfalg)
+            if (phaseEstimatio.DisplayValue == 0x03 || !WaveTwoPhaseLockValidFlag)
             {
                 // "ボイスコイルモータの動作中に警告が発生します。\nモータは負荷を接続せずに軸が自由に動く状態にしてください。\nゲインチューニングは実施しません。\nアプリメータの一部のパラメータが以下の通り変更されます。\n\n一軸速度制御、一軸位置制御：速度フィードフォーワード、トルクフィードフォーワードは無効に設定、慣性比は推定値のまま固定\n一軸位置制御：1パルス相当速度は、速度/710000に設定\n調整補助機能：計測中はゲイン設定不可\n%TUNING%を開始しますか？";
                 msg = Resources.MsgVCMOperationCaution + "\n" +
@@ -426,7 +426,7 @@ namespace MotorAutoSetup.ViewModel.Pages
             if (MotorTypeParametersConfig.DisplayValue == 0x03)
             {
                 // APリニアオートセットアップ.[位相推定尺度A系列]のチェックマークを外して以下を実行する
-                WaveTwoPhaseLockValidfalg = false;
+                WaveTwoPhaseLockValidFlag = false;
             }
 
             msg = string.Empty;
@@ -525,7 +525,7 @@ namespace MotorAutoSetup.ViewModel.Pages
             var columnWaveData = MotorAutoSetupManager.Instance.ColumnDataSourceList[0];
             if (columnWaveData.IsSelected == true)
             {
-                MotorAutoSetupManager.Instance.UpdeteTuningResultGraph();
+                MotorAutoSetupManager.Instance.UpdateTuningResultGraph();
             }
         }
 
@@ -734,14 +734,14 @@ namespace MotorAutoSetup.ViewModel.Pages
             // from the amp's parameter object.
             MechanicalEndCollisionWaveFlag = amp.LinearAutoSetupParameterCoCuRsp.MechanicalEndState;
             StopPulseConfig = amp.LinearAutoSetupParameterCoCuRsp.StopPulseSelect;
-            WaveTwoPhaseLockValidfalg = amp.LinearAutoSetupParameterCoCuRsp.TwoPhaseLockFlag;
+            WaveTwoPhaseLockValidFlag = amp.LinearAutoSetupParameterCoCuRsp.TwoPhaseLockFlag;
         }
          
         private void UpdatedMotorTypeParametersConfig_Pr9_00(ParametersConfig param)
         {
             // Pr9.00 changes can alter the lock visibility and the thrust change time label, so
             // all bindings that depend on it are refreshed.
-            OnPropertyChanged(() => WaveTwoPhaseLockValidfalg);
+            OnPropertyChanged(() => WaveTwoPhaseLockValidFlag);
             OnPropertyChanged(() => WaveTwoPhaseLockDisplayState);
             // 推力指令変化時間[sec]
             OnPropertyChanged(() => ThrustCommandChangeTimeName);

@@ -47,7 +47,7 @@ namespace MotorAutoSetup.ViewModel.Pages
         /// <summary>
         /// Defaults to true; forced to false whenever the control method reads back as VCM.
         /// </summary>
-        private bool waveTwoPhaseLockValidfalg = true;
+        private bool waveTwoPhaseLockValidFlag = true;
         #endregion
 
         /// <summary>
@@ -128,9 +128,9 @@ namespace MotorAutoSetup.ViewModel.Pages
             MotorAutoSetupManager.Instance.YaxisColorChangeDataEventHandler -= ChangeYAxisColorEvent;
             MotorAutoSetupManager.Instance.YaxisColorChangeDataEventHandler += ChangeYAxisColorEvent;
 
-            MotorAutoSetupManager.Instance.UpdateGraphDataEventHandler -= UpdeteWaveGraphDataEvent;
+            MotorAutoSetupManager.Instance.UpdateGraphDataEventHandler -= UpdateWaveGraphDataEvent;
             // Raised when the amp's wave data is replaced; it redraws from index 0.
-            MotorAutoSetupManager.Instance.UpdateGraphDataEventHandler += UpdeteWaveGraphDataEvent;
+            MotorAutoSetupManager.Instance.UpdateGraphDataEventHandler += UpdateWaveGraphDataEvent;
         }
 
         public LinearAutoSetupParameter LinearAutoSetupParameter { get; set; }
@@ -138,16 +138,16 @@ namespace MotorAutoSetup.ViewModel.Pages
         public bool IsVisibleStartMeasurementButton { get; set; }
 
 
-        public bool WaveTwoPhaseLockValidfalg
+        public bool WaveTwoPhaseLockValidFlag
         {
-            get => waveTwoPhaseLockValidfalg;
+            get => waveTwoPhaseLockValidFlag;
             set
             {
-                waveTwoPhaseLockValidfalg = value;
+                waveTwoPhaseLockValidFlag = value;
                 // Written through at once so the amp sees the flag even if no measurement is
                 // started from here.
-                LinearAutoSetupParameter.TwoPhaseLockFlag = waveTwoPhaseLockValidfalg;
-                OnPropertyChanged(() => WaveTwoPhaseLockValidfalg);
+                LinearAutoSetupParameter.TwoPhaseLockFlag = waveTwoPhaseLockValidFlag;
+                OnPropertyChanged(() => WaveTwoPhaseLockValidFlag);
             }
         }
         public bool MechanicalEndCollisionWaveFlag
@@ -171,7 +171,7 @@ namespace MotorAutoSetup.ViewModel.Pages
 
             }
         }
-        public StopPulSelects StopPulseConfig
+        public StopPulseSelects StopPulseConfig
         {
             // Passes straight through to the parameter object; there is no separate backing field.
             get => LinearAutoSetupParameter.StopPulseSelect;
@@ -191,8 +191,8 @@ namespace MotorAutoSetup.ViewModel.Pages
                 // switched off and hidden, and that false is written into the parameter object.
                 if ((amp.Parameters.GetParameter(9, 0)).DisplayValue == (long)LinearAutoSetupParameter.ControlMethodDirect.VCM)
                 {
-                    WaveTwoPhaseLockValidfalg = false;
-                    OnPropertyChanged(() => WaveTwoPhaseLockValidfalg);
+                    WaveTwoPhaseLockValidFlag = false;
+                    OnPropertyChanged(() => WaveTwoPhaseLockValidFlag);
                     return false;
                 }
                 return true;
@@ -549,7 +549,7 @@ namespace MotorAutoSetup.ViewModel.Pages
             // notified.
             MechanicalEndCollisionWaveFlag = amp.LinearAutoSetupParameterCoCuRsp.MechanicalEndState;
             StopPulseConfig = amp.LinearAutoSetupParameterCoCuRsp.StopPulseSelect;
-            WaveTwoPhaseLockValidfalg = amp.LinearAutoSetupParameterCoCuRsp.TwoPhaseLockFlag;
+            WaveTwoPhaseLockValidFlag = amp.LinearAutoSetupParameterCoCuRsp.TwoPhaseLockFlag;
         }
         #region コマンド
 
@@ -574,17 +574,17 @@ namespace MotorAutoSetup.ViewModel.Pages
                 return;
             }
 
-            LinearAutoSetupParameter.TwoPhaseLockFlag = WaveTwoPhaseLockValidfalg;
+            LinearAutoSetupParameter.TwoPhaseLockFlag = WaveTwoPhaseLockValidFlag;
 
             // Any setting other than the first enum value becomes Fixed.
             if (StopPulseConfig == 0)
             {
-                LinearAutoSetupParameter.StopPulseSelect = StopPulSelects.Auto;
+                LinearAutoSetupParameter.StopPulseSelect = StopPulseSelects.Auto;
 
             }
             else
             {
-                LinearAutoSetupParameter.StopPulseSelect = StopPulSelects.Fixed;
+                LinearAutoSetupParameter.StopPulseSelect = StopPulseSelects.Fixed;
             }
 
             LinearAutoSetupParameter.MechanicalEndState = MechanicalEndCollisionWaveFlag;
@@ -636,7 +636,7 @@ namespace MotorAutoSetup.ViewModel.Pages
             MessageBoxResult result = MessageBoxResult.No;
             // VCM control or two-phase lock off gets the VCM caution; all other cases get the
             // linear-motor caution.
-            if ((ControlMethod.DisplayValue == (long)LinearAutoSetupParameter.ControlMethodDirect.VCM) || !WaveTwoPhaseLockValidfalg)
+            if ((ControlMethod.DisplayValue == (long)LinearAutoSetupParameter.ControlMethodDirect.VCM) || !WaveTwoPhaseLockValidFlag)
             {
                 msg = MotorAutoSetup.Properties.Resources.MsgVCMOperationCaution + "\n"
                     + MotorAutoSetup.Properties.Resources.MsgMotorNoLoadCaution + "\n"
@@ -716,7 +716,7 @@ namespace MotorAutoSetup.ViewModel.Pages
             return;
         }
 
-        private void UpdeteWaveGraphDataEvent()
+        private void UpdateWaveGraphDataEvent()
         {
             // Same redraw as after a measurement: any overlay lines are replaced by the amp's
             // current wave.

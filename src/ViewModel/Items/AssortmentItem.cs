@@ -6,14 +6,14 @@ namespace MotorAutoSetup.ViewModel.Items
     /// <summary>
     /// 選択項目
     /// </summary>
-    public class AssrotmentItem : ViewModelBase
+    public class AssortmentItem : ViewModelBase
     {
         private bool isSelected;
 
         /// <summary>
         /// コンストラクタ
         /// </summary>
-        public AssrotmentItem(string name)
+        public AssortmentItem(string name)
         {
             this.Name = name;
         }
