@@ -222,8 +222,8 @@ namespace MotorAutoSetup.Model
         /// </summary>
         public bool SetSmoothing(int sNum)
         {
-            double absankle = 0;
-            double phankle = 0;
+            double abssum = 0;
+            double phsum = 0;
             double absmax;
             double absmin;
             double phmax;
@@ -284,16 +284,16 @@ namespace MotorAutoSetup.Model
                     {
                         phmin = tmpph[j];
                     }
-                    absankle += tmpabs[j];
-                    phankle += tmpph[j];
+                    abssum += tmpabs[j];
+                    phsum += tmpph[j];
                 }
                 // This is a trimmed mean over 2*sNum+1 samples with the single max and min
                 // dropped. For example, sNum=2 averages 3 of 5 values. With sNum=0 the divisor
                 // becomes -1 and the value flips sign, so sNum must be at least 1.
-                this.DiffAmplitude[i - sNum] = (absankle - absmax - absmin) / ((sNum * 2) + 1 - 2);
-                this.DiffPhase[i - sNum] = (phankle - phmax - phmin) / ((sNum * 2) + 1 - 2);
+                this.DiffAmplitude[i - sNum] = (abssum - absmax - absmin) / ((sNum * 2) + 1 - 2);
+                this.DiffPhase[i - sNum] = (phsum - phmax - phmin) / ((sNum * 2) + 1 - 2);
                 // The sums are reset here because they are declared outside the outer loop.
-                absankle = phankle = 0;
+                abssum = phsum = 0;
             }
             return true;
         }
@@ -342,7 +342,7 @@ namespace MotorAutoSetup.Model
             int tmpLM;
             double curRspCoef;
 
-            ParametersConfig residualVibDamping = MotorAutoSetupManager.Instance.ServoAmp.Parameters.GetParameter(9, 0);
+            ParametersConfig motorType = MotorAutoSetupManager.Instance.ServoAmp.Parameters.GetParameter(9, 0);
 
             //-45度以下になるところを探す
             for (i = 1; i < this.DataNum; i++)
@@ -390,7 +390,7 @@ namespace MotorAutoSetup.Model
 
             oscVCoef = (MotorAutoSetupManager.Instance.ServoAmp.Parameters.GetParameter(9, 6).DisplayValue / (double)10.0);     //発振電圧係数
 
-            if (residualVibDamping.DisplayValue == 3)
+            if (motorType.DisplayValue == 3)
             {
                 curPropGain = this.curPropCoef * (double)1000.0 * k1 * (double)100.0 * (double)100.0 * oscVCoef * (double)10.0;   //後のキャストで整数になるので10^n倍して帳尻を合わせる
                 curInteGain = this.curInteCoef * (double)1000.0 * w1 * (double)100.0 * (double)100.0 * oscVCoef * (double)10.0;   //後のキャストで整数になるので10^n倍して帳尻を合わせる
@@ -431,7 +431,7 @@ namespace MotorAutoSetup.Model
             //PN電圧に合わせてMagCurRspGainを調整する
             int limV = (int)Math.Floor(this.PNvoltage / (double)1.5);		//%
             curRspCoef = 1000.0 / ((double)2.0 * System.Math.PI * this.magnificationCurRspGain * 10);
-            if (residualVibDamping.DisplayValue == 3)
+            if (motorType.DisplayValue == 3)
             {
                 tmpLM = (int)Math.Floor(k1 / 1000.0 / (curRspCoef / 1000.0) * oscVCoef);
             }
@@ -658,7 +658,7 @@ namespace MotorAutoSetup.Model
             //座金タイプとナット直結タイプ（10^-5[A/LSB*rad/s]）
             if (MotorAutoSetupManager.Instance.ServoAmp.Parameters.GetParameter(9, 0).DisplayValue == 3)
             {
-                // In this branch smpCurlpCoef is not set. It is used only outside damping mode 3
+                // In this branch smpCurlpCoef is not set. It is used only for motor types other than 3
                 // in FFTMeasure, so the two checks must stay in step.
                 if (this.carrierFrequency == 2)
                 {

@@ -395,9 +395,9 @@ namespace MotorAutoSetup.Model
         /// <summary>
         /// 必要なパラメータがすべて定義されているかを判定する
         /// </summary>
-        /// <param name="defPararList">定義済みパラメータのリスト</param>
+        /// <param name="definedParameterList">定義済みパラメータのリスト</param>
         /// <returns>すべて定義されているならtrue</returns>
-        public bool AreAllCombinationsPresent(List<Tuple<int, int>> defPararList)
+        public bool AreAllCombinationsPresent(List<Tuple<int, int>> definedParameterList)
         {
             // The list is rebuilt on every call. Contains compares tuples by value, so (9, 0)
             // matches any Tuple.Create(9, 0). An empty or partial input returns false at the first
@@ -433,7 +433,7 @@ namespace MotorAutoSetup.Model
 
             foreach (var required in requiredParameterList)
             {
-                if (!defPararList.Contains(required))
+                if (!definedParameterList.Contains(required))
                 {
                     return false;
                 }
@@ -653,7 +653,7 @@ namespace MotorAutoSetup.Model
         public void RefreshGraph(object sender, EventArgs e)
         {
             // The sender must be a TuningResultColumnData, because the cast is not checked.
-            var temp = (TuningResultColumnData)sender;
+            var columnData = (TuningResultColumnData)sender;
             foreach (var item in ColumnDataSourceList)
             {
                 if (item.IsSelected)
@@ -665,16 +665,16 @@ namespace MotorAutoSetup.Model
 
             // -1 marks a wave with no index yet. Indexes come from waveIndex, start at 1, only
             // increase, and are reset when the window closes.
-            if (temp.MASFileData.WaveGraphics.Index == -1)
+            if (columnData.MASFileData.WaveGraphics.Index == -1)
             {
-                temp.MASFileData.WaveGraphics.Index = waveIndex;
+                columnData.MASFileData.WaveGraphics.Index = waveIndex;
                 waveIndex++;
             }
 
-            selectGridNum = temp.MASFileData.WaveGraphics.Index;
-            SelectWaveDataIndex = temp.MASFileData.WaveGraphics.Index;
+            selectGridNum = columnData.MASFileData.WaveGraphics.Index;
+            SelectWaveDataIndex = columnData.MASFileData.WaveGraphics.Index;
 
-            if (temp.IsSelected)
+            if (columnData.IsSelected)
             {
                 //数を増やす
                 nowCheckNum++;
@@ -840,7 +840,7 @@ namespace MotorAutoSetup.Model
             // it to false.
             isCloseWindow = true;
 
-            var isFlag = false;
+            var hasUnsentParameter = false;
 
             // Step2/Measuring/Step3計測中は閉じらない
             if (ServoAmp.IsStep2Tuning ||
@@ -861,11 +861,11 @@ namespace MotorAutoSetup.Model
                     {
                         if (item.DisplayValue != item.SettingValue)
                         {
-                            isFlag = true;
+                            hasUnsentParameter = true;
                             break;
                         }
                     }
-                    if (isFlag)
+                    if (hasUnsentParameter)
                     {
 
                         MessageBoxResult selectResult = MessageDialog.ShowDialog(MessageTypes.WarningType4, Resources.MsgWriteCheckUnsentParameter, System.Windows.Application.Current.MainWindow);

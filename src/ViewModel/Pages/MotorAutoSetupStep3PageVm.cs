@@ -273,20 +273,20 @@ namespace MotorAutoSetup.ViewModel.Pages
             {
                 // Text is built in pulses only when Pr9.02 is 0 and Pr9.30 is nonzero; otherwise
                 // it is built in millimetres from Pr9.02.
-                string poleo = CalcMagneticPolePitch.ToString("0.00");
+                string polePitchCount = CalcMagneticPolePitch.ToString("0.00");
 
                 string str;
-                ParametersConfig pDirPrm = amp.Parameters.GetParameter(9, 2);
-                ParametersConfig lencodeOutResol = amp.Parameters.GetParameter(9, 30);
-                if (pDirPrm.DisplayValue == 0 && lencodeOutResol.DisplayValue != 0)
+                ParametersConfig magneticPolePitch = amp.Parameters.GetParameter(9, 2);
+                ParametersConfig pulsePerMagneticPole = amp.Parameters.GetParameter(9, 30);
+                if (magneticPolePitch.DisplayValue == 0 && pulsePerMagneticPole.DisplayValue != 0)
                 {
                     string movementpulse = CalcMovementpulse.ToString("0.00");
-                    str = string.Format(Resources.MsgPolePulse, movementpulse, poleo);
+                    str = string.Format(Resources.MsgPolePulse, movementpulse, polePitchCount);
                 }
                 else
                 {
                     string movementmm = CalcMovementmm.ToString("0.00");
-                    str = string.Format(Resources.MsgPolePitch, movementmm, poleo);
+                    str = string.Format(Resources.MsgPolePitch, movementmm, polePitchCount);
                 }
 
                 return str;
@@ -315,9 +315,9 @@ namespace MotorAutoSetup.ViewModel.Pages
         {
             get
             {
-                ParametersConfig pCmd = amp.Parameters.GetParameter(9, 2);
+                ParametersConfig magneticPolePitch = amp.Parameters.GetParameter(9, 2);
                 // Pr9.02 is read in hundredths of a millimetre, e.g. 3000 / 100 * 1.25 = 37.50.
-                return ((double)pCmd.DisplayValue / 100) * CalcMagneticPolePitch;
+                return ((double)magneticPolePitch.DisplayValue / 100) * CalcMagneticPolePitch;
 
             }
         }
@@ -326,9 +326,9 @@ namespace MotorAutoSetup.ViewModel.Pages
         {
             get
             {
-                ParametersConfig lencodeOutResol = amp.Parameters.GetParameter(9, 30);
+                ParametersConfig pulsePerMagneticPole = amp.Parameters.GetParameter(9, 30);
                 // e.g. a Pr9.30 of 1000 with 1.25 cycles gives 1250.00 pulses.
-                return lencodeOutResol.DisplayValue * CalcMagneticPolePitch;
+                return pulsePerMagneticPole.DisplayValue * CalcMagneticPolePitch;
 
             }
 
@@ -337,9 +337,9 @@ namespace MotorAutoSetup.ViewModel.Pages
         {
             get
             {
-                ParametersConfig pDirPrm = amp.Parameters.GetParameter(9, 0);
+                ParametersConfig motorType = amp.Parameters.GetParameter(9, 0);
                 // Linear-only controls are shown only when the motor type Pr9.00 is 1.
-                if (pDirPrm.DisplayValue == 1)
+                if (motorType.DisplayValue == 1)
                 {
                     return "Visible";
                 }

@@ -392,10 +392,10 @@ namespace MotorAutoSetup.ViewModel.Pages
             }
 
             // 位相推定[Pr9.00]の取得
-            ParametersConfig phaseEstimatio = amp.Parameters.GetParameter(9, 0);
+            ParametersConfig motorType = amp.Parameters.GetParameter(9, 0);
 
             // 位相推定[Pr9.00]35401.vcm速度感応速度偏差検出 or 本チェックボックスが無効の場合
-            if (phaseEstimatio.DisplayValue == 0x03 || !WaveTwoPhaseLockValidFlag)
+            if (motorType.DisplayValue == 0x03 || !WaveTwoPhaseLockValidFlag)
             {
                 // "ボイスコイルモータの動作中に警告が発生します。\nモータは負荷を接続せずに軸が自由に動く状態にしてください。\nゲインチューニングは実施しません。\nアプリメータの一部のパラメータが以下の通り変更されます。\n\n一軸速度制御、一軸位置制御：速度フィードフォーワード、トルクフィードフォーワードは無効に設定、慣性比は推定値のまま固定\n一軸位置制御：1パルス相当速度は、速度/710000に設定\n調整補助機能：計測中はゲイン設定不可\n%TUNING%を開始しますか？";
                 msg = Resources.MsgVCMOperationCaution + "\n" +
@@ -431,14 +431,14 @@ namespace MotorAutoSetup.ViewModel.Pages
 
             msg = string.Empty;
             // 推力指令率[Pr0.13]の取得
-            ParametersConfig commandHozetu = amp.Parameters.GetParameter(0, 13);
+            ParametersConfig thrustLimit = amp.Parameters.GetParameter(0, 13);
             // 推力/トルク指令率 > リミット内の対象[Pr0.13]場合
-            if (amp.LinearAutoSetupParameterCoCuRsp.CommandCurrentPercentOpeSet > commandHozetu.DisplayValue)
+            if (amp.LinearAutoSetupParameterCoCuRsp.CommandCurrentPercentOpeSet > thrustLimit.DisplayValue)
             {
                 //% LIMIT %を上回っているため抑制されます。\nグラフ表示範囲は%LIMIT%以下での動作となります。
                 msg = Resources.MsgErrorLimitOverCommandCurrent;
                 // 位相推定[Pr9.00]の設定値が2以外の場合
-                if (phaseEstimatio.SettingValue != 2) 
+                if (motorType.SettingValue != 2) 
                 {
                     msg = msg.Replace("%LIMIT%", Resources.MsgThrustLimit);
                 }

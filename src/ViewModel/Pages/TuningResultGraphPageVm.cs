@@ -625,7 +625,7 @@ namespace MotorAutoSetup.ViewModel.Pages
         {
             // Read before the dialog, so the value checked is the one set when the measurement was
             // started.
-            int amptmpcommandCurrentPercentOpeSet = amp.LinearAutoSetupParameterCoCuRsp.CommandCurrentPercentOpeSet;
+            int commandCurrentPercentOpeSet = amp.LinearAutoSetupParameterCoCuRsp.CommandCurrentPercentOpeSet;
 
             ParametersConfig Limit = amp.Parameters.GetParameter(0, 13);
             // Called before the confirmation, so it runs even if the operator then cancels.
@@ -680,7 +680,7 @@ namespace MotorAutoSetup.ViewModel.Pages
                 return;
             }
             //リミットオーバーにて計測できない場合がある
-            if (amptmpcommandCurrentPercentOpeSet> Limit.DisplayValue)
+            if (commandCurrentPercentOpeSet> Limit.DisplayValue)
             {
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
