@@ -310,7 +310,7 @@ namespace MotorAutoSetup.Model
                 // Adds a phase term that grows linearly with bin frequency, in degrees. The
                 // division by SamplingRate+1 matches the decimation used in GetFreq everywhere
                 // else.
-                this.DiffPhase[i] = this.DiffPhase[i] + ((this.GetFreq(i) / (this.SamplingRate + 1)) / (1 / this.samplingCycle / (this.SamplingRate + 1))) * (double)360;
+                this.DiffPhase[i] = this.DiffPhase[i] + ((this.GetFreq(i) / (this.SamplingRate + 1)) / (1 / this.samplingCycle / (this.SamplingRate + 1))) * 360.0;
             }
         }
 
@@ -348,7 +348,7 @@ namespace MotorAutoSetup.Model
             for (i = 1; i < this.DataNum; i++)
             {
                 //delayTime × 360
-                dif1 = -this.GetFreq(i) / (this.SamplingRate + 1) * this.delayTime * (double)360;
+                dif1 = -this.GetFreq(i) / (this.SamplingRate + 1) * this.delayTime * 360.0;
 
                 //高域通過フィルタによる遅れを補償する
                 calcdata[i] = this.DiffPhase[i] - dif1;
@@ -375,30 +375,28 @@ namespace MotorAutoSetup.Model
             double w1 = 0.0;
             double k1 = 0.0;
             // Kw is 1/(2*pi*f) at the -45 degree frequency.
-            double Kw = (double)1.0 / ((double)6.283185308 * this.GetFreq(j) / (this.SamplingRate + 1));
+            double Kw = 1.0 / (6.283185308 * this.GetFreq(j) / (this.SamplingRate + 1));
             double Pr = 0.0;
 
             //インバースゲイン算出
-            Pr = (1.0 / System.Math.Pow((double)10.0, (this.DiffAmplitude[j] + 3.0) / (double)20.0));
+            Pr = (1.0 / Math.Pow(10.0, (this.DiffAmplitude[j] + 3.0) / 20.0));
             w1 = Pr;
-            k1 = Kw * Pr * (double)1000.0;
+            k1 = Kw * Pr * 1000.0;
 
             // サイン波とコサイン波のCurPLPGain算出
             curPropGain = 0.0;
             curInteGain = 0.0;
-            double oscVCoef = 0.0;
-
-            oscVCoef = (MotorAutoSetupManager.Instance.ServoAmp.Parameters.GetParameter(9, 6).DisplayValue / (double)10.0);     //発振電圧係数
+            double oscVCoef = MotorAutoSetupManager.Instance.ServoAmp.Parameters.GetParameter(9, 6).DisplayValue / 10.0;     //発振電圧係数
 
             if (motorType.DisplayValue == 3)
             {
-                curPropGain = this.curPropCoef * (double)1000.0 * k1 * (double)100.0 * (double)100.0 * oscVCoef * (double)10.0;   //後のキャストで整数になるので10^n倍して帳尻を合わせる
-                curInteGain = this.curInteCoef * (double)1000.0 * w1 * (double)100.0 * (double)100.0 * oscVCoef * (double)10.0;   //後のキャストで整数になるので10^n倍して帳尻を合わせる
+                curPropGain = this.curPropCoef * 1000.0 * k1 * 100.0 * 100.0 * oscVCoef * 10.0;   //後のキャストで整数になるので10^n倍して帳尻を合わせる
+                curInteGain = this.curInteCoef * 1000.0 * w1 * 100.0 * 100.0 * oscVCoef * 10.0;   //後のキャストで整数になるので10^n倍して帳尻を合わせる
             }
             else
             {
-                curPropGain = this.curPropCoef * (double)1000.0 * k1 * (double)100.0 * (double)100.0 * oscVCoef * (double)10.0;   //後のキャストで整数になるので10^n倍して帳尻を合わせる
-                curInteGain = this.curInteCoef * (double)1000.0 * w1 * (double)100.0 * (double)100.0 * oscVCoef * (double)10.0 * (this.smpCurlpCoef) * 1.732f;   //後のキャストで整数になるので10^n倍して帳尻を合わせる
+                curPropGain = this.curPropCoef * 1000.0 * k1 * 100.0 * 100.0 * oscVCoef * 10.0;   //後のキャストで整数になるので10^n倍して帳尻を合わせる
+                curInteGain = this.curInteCoef * 1000.0 * w1 * 100.0 * 100.0 * oscVCoef * 10.0 * (this.smpCurlpCoef) * 1.732f;   //後のキャストで整数になるので10^n倍して帳尻を合わせる
             }
 
             // 入力電圧に依存する電圧換算補償係数を乗算することで、入力指令換算で測定されたCurPropGain、CurIntCurPropGainを
@@ -429,15 +427,15 @@ namespace MotorAutoSetup.Model
             }
 
             //PN電圧に合わせてMagCurRspGainを調整する
-            int limV = (int)Math.Floor(this.PNvoltage / (double)1.5);		//%
-            curRspCoef = 1000.0 / ((double)2.0 * System.Math.PI * this.magnificationCurRspGain * 10);
+            int limV = (int)Math.Floor(this.PNvoltage / 1.5);		//%
+            curRspCoef = 1000.0 / (2.0 * Math.PI * this.magnificationCurRspGain * 10);
             if (motorType.DisplayValue == 3)
             {
                 tmpLM = (int)Math.Floor(k1 / 1000.0 / (curRspCoef / 1000.0) * oscVCoef);
             }
             else
             {
-                tmpLM = (int)Math.Floor(k1 / 1000.0 / (curRspCoef / 1000.0) * (oscVCoef * System.Math.Sqrt(2)));
+                tmpLM = (int)Math.Floor(k1 / 1000.0 / (curRspCoef / 1000.0) * (oscVCoef * Math.Sqrt(2)));
             }
 
             // When the current-response estimate exceeds limV, the magnification shrinks in
@@ -446,7 +444,6 @@ namespace MotorAutoSetup.Model
             // second call without SetFFTGainConf starts from the reduced value.
             if (limV < tmpLM)
             {
-                magnificationGgain = 0;
                 magnificationGgain = (int)Math.Floor(this.magnificationCurRspGain / ((double)tmpLM / limV));
                 if (magnificationGgain < 1)
                 {
@@ -494,8 +491,7 @@ namespace MotorAutoSetup.Model
         {
             // Bin frequency is index/(samplingCycle*DataNum). Callers divide by SamplingRate+1 for
             // the decimated rate.
-            double Freq = (double)value / this.samplingCycle / this.DataNum;
-            return Freq;
+            return value / this.samplingCycle / this.DataNum;
         }
 
         /// <summary>
@@ -594,23 +590,23 @@ namespace MotorAutoSetup.Model
             // FFTMeasure divides by it.
             if ((inVoltage & 1536) == 1536)
             {
-                this.inVoltageCoef = (double)48;
+                this.inVoltageCoef = 48.0;
             }
             else if ((inVoltage & 1280) == 1280)
             {
-                this.inVoltageCoef = (double)24;
+                this.inVoltageCoef = 24.0;
             }
             else if ((inVoltage & 1024) == 1024)
             {
-                this.inVoltageCoef = (double)566;
+                this.inVoltageCoef = 566.0;
             }
             else if ((inVoltage & 768) == 768)
             {
-                this.inVoltageCoef = (double)282;
+                this.inVoltageCoef = 282.0;
             }
             else if ((inVoltage & 256) == 256)
             {
-                this.inVoltageCoef = (double)141;
+                this.inVoltageCoef = 141.0;
             }
         }
 
@@ -662,33 +658,33 @@ namespace MotorAutoSetup.Model
                 // in FFTMeasure, so the two checks must stay in step.
                 if (this.carrierFrequency == 2)
                 {
-                    this.curPropCoef = (double)0.00003573999856598675;//タイプ：座金
-                    this.curInteCoef = (double)0.00002927999958046712;
+                    this.curPropCoef = 0.00003573999856598675;//タイプ：座金
+                    this.curInteCoef = 0.00002927999958046712;
                 }
                 else
                 {
-                    this.curPropCoef = (double)0.000035730001400224864;//タイプ：ナット直結
-                    this.curInteCoef = (double)0.000029270000595715828;
+                    this.curPropCoef = 0.000035730001400224864;//タイプ：ナット直結
+                    this.curInteCoef = 0.000029270000595715828;
                 }
             }
             else
             {
-                this.curPropCoef = (double)0.00007578999793622643;//タイプ：座金
-                this.curInteCoef = (double)0.80847901105880737300000;//[A]
+                this.curPropCoef = 0.00007578999793622643;//タイプ：座金
+                this.curInteCoef = 0.80847901105880737300000;//[A]
 
                 switch (this.carrierFrequency)
                 {
                     case 0:
-                        this.smpCurlpCoef = (double)0.00008328750118380412;         //[s]
+                        this.smpCurlpCoef = 0.00008328750118380412;         //[s]
                         break;
                     case 1:
-                        this.smpCurlpCoef = (double)0.00004164375059190206;         //[s]
+                        this.smpCurlpCoef = 0.00004164375059190206;         //[s]
                         break;
                     case 2:
-                        this.smpCurlpCoef = (double)0.00006248750287340954;         //[s]
+                        this.smpCurlpCoef = 0.00006248750287340954;         //[s]
                         break;
                     default:
-                        this.smpCurlpCoef = (double)0.00008328750118380412;         //[s]
+                        this.smpCurlpCoef = 0.00008328750118380412;         //[s]
                         break;
 
                 }

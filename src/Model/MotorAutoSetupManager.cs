@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using ConetUI;
-using MotorAutoSetup.Model;
 using MotorAutoSetup.Properties;
 using MotorAutoSetup.View;
 using MotorAutoSetup.View.Dialogs;
@@ -943,8 +942,8 @@ namespace MotorAutoSetup.Model
 
             //サーボアンプクラスのインスタンスを初期化
             ServoAmp = new ServoAmp();
-            MASFileList = new System.Collections.Generic.List<MASFileData>();
-            ColumnDataSourceList = new System.Collections.Generic.List<TuningResultColumnData>();
+            MASFileList = new List<MASFileData>();
+            ColumnDataSourceList = new List<TuningResultColumnData>();
             nowCheckNum = 0;
             waveIndex = 1;
             selectGridNum = 0;

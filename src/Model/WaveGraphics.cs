@@ -157,7 +157,7 @@ namespace MotorAutoSetup.Model
 
                 // The difference of the two channel peaks is divided by 60 and shown with one
                 // decimal; for example peaks of 3060 and 3000 give "1.0".
-                return ((SampleData0 - SampleData1) * (1.0 / 60.0)).ToString("0.0") ?? "";
+                return ((SampleData0 - SampleData1) * (1.0 / 60.0)).ToString("0.0");
             }
         }
         /// <summary>

@@ -299,7 +299,7 @@ namespace MotorAutoSetup.ViewModel.Dialogs
                 foreach (var paramConf in sendParamList)
                 {
                     // 異なるパラメータのアトリビュートが書き込み可能な場合はフラグを立てる
-                    if ((paramConf.Attrib & 16L) == 16L)
+                    if ((paramConf.Attrib & Model.DifferenceParameters.AttribEeprom) == Model.DifferenceParameters.AttribEeprom)
                     {
                         isExistWritableParam = true;
                         break;

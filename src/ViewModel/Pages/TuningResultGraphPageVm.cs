@@ -398,7 +398,7 @@ namespace MotorAutoSetup.ViewModel.Pages
             }
             foreach (CurrentGraphPoint currentPoint in LineDataReal.CurrentGraphPointList)
             {
-                lineSeries.Points.Add(new DataPoint(currentPoint.Time, (double)currentPoint.Value));
+                lineSeries.Points.Add(new DataPoint(currentPoint.Time, currentPoint.Value));
             }
 
             //指令電流
@@ -410,7 +410,7 @@ namespace MotorAutoSetup.ViewModel.Pages
             }
             foreach (CurrentGraphPoint currentPoint in LineDataCommand.CurrentGraphPointList)
             {
-                lineSeries.Points.Add(new DataPoint(currentPoint.Time, (double)currentPoint.Value));
+                lineSeries.Points.Add(new DataPoint(currentPoint.Time, currentPoint.Value));
             }
 
             //軸調整
@@ -925,7 +925,7 @@ namespace MotorAutoSetup.ViewModel.Pages
                 {
                     foreach (CurrentGraphPoint currentPoint in value.value.CurrentGraphPointList)
                     {
-                        lineSeries.Points.Add(new DataPoint(currentPoint.Time, (double)currentPoint.Value));
+                        lineSeries.Points.Add(new DataPoint(currentPoint.Time, currentPoint.Value));
                     }
 
 
@@ -939,7 +939,7 @@ namespace MotorAutoSetup.ViewModel.Pages
                     }
                     foreach (CurrentGraphPoint currentPoint in GraphLineDataList[value.index + 1].CurrentGraphPointList)
                     {
-                        lineSeries.Points.Add(new DataPoint(currentPoint.Time, (double)currentPoint.Value));
+                        lineSeries.Points.Add(new DataPoint(currentPoint.Time, currentPoint.Value));
                     }
                     return;
                 }
