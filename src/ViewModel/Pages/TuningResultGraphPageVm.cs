@@ -189,7 +189,7 @@ namespace MotorAutoSetup.ViewModel.Pages
             {
                 // Reading this property has a side effect. In VCM control, two-phase lock is
                 // switched off and hidden, and that false is written into the parameter object.
-                if ((amp.Parameters.GetParameter(9, 0)).DisplayValue == (long)LinearAutoSetupParameter.ControlMethodDirect.VCM)
+                if (amp.Parameters.GetParameter(9, 0).DisplayValue == (long)LinearAutoSetupParameter.ControlMethodDirect.VCM)
                 {
                     WaveTwoPhaseLockValidFlag = false;
                     OnPropertyChanged(() => WaveTwoPhaseLockValidFlag);
@@ -381,12 +381,12 @@ namespace MotorAutoSetup.ViewModel.Pages
 
             //実行電流
             tag = new string[2];
-            foreach (var CurrentGraphLineData in GraphYaxisDataList)
+            foreach (var lineData in GraphYaxisDataList)
             {
-                tag = CurrentGraphLineData.GetTag();
+                tag = lineData.GetTag();
                 // Every Y axis is handed to AddAxisY each time; this relies on it handling axes
                 // that already exist.
-                PlotGraph.AddAxisY(tag[0], CurrentGraphLineData.Title, CurrentGraphLineData.AxisColor);
+                PlotGraph.AddAxisY(tag[0], lineData.Title, lineData.AxisColor);
             }
             tag = LineDataReal.GetTag();
             LineSeries lineSeries = PlotGraph.AddLine(tag[0], tag[1], LineDataReal.LineColor, false);
@@ -576,8 +576,8 @@ namespace MotorAutoSetup.ViewModel.Pages
 
             LinearAutoSetupParameter.TwoPhaseLockFlag = WaveTwoPhaseLockValidFlag;
 
-            // Any setting other than the first enum value becomes Fixed.
-            if (StopPulseConfig == 0)
+            // Any setting other than Auto becomes Fixed.
+            if (StopPulseConfig == StopPulseSelects.Auto)
             {
                 LinearAutoSetupParameter.StopPulseSelect = StopPulseSelects.Auto;
 
@@ -826,24 +826,24 @@ namespace MotorAutoSetup.ViewModel.Pages
             }
             //追加線のタグ保存
             //現在電流
-            CurrentGraphLineData YAxisControlReal = new CurrentGraphLineData();
+            CurrentGraphLineData YAxisReal = new CurrentGraphLineData();
             // Index -1 sets these axis entries apart from real line tags, which use the wave's own
             // Index.
-            YAxisControlReal.SetTag(CurrentGraphLineData.Code.Yreal, -1);
-            YAxisControlReal.SetTag(CurrentGraphLineData.Code.Lreal, -1);
-            YAxisControlReal.Title = MotorAutoSetup.Properties.Resources.YAxisRealCurrent;
-            YAxisControlReal.AxisColor = waveGraphics.RealColor;
-            YAxisControlReal.LineColor = waveGraphics.RealColor;
+            YAxisReal.SetTag(CurrentGraphLineData.Code.Yreal, -1);
+            YAxisReal.SetTag(CurrentGraphLineData.Code.Lreal, -1);
+            YAxisReal.Title = MotorAutoSetup.Properties.Resources.YAxisRealCurrent;
+            YAxisReal.AxisColor = waveGraphics.RealColor;
+            YAxisReal.LineColor = waveGraphics.RealColor;
 
-            CurrentGraphLineData YAxisGainReal = new CurrentGraphLineData();
-            YAxisGainReal.SetTag(CurrentGraphLineData.Code.Ycommand, -1);
-            YAxisGainReal.SetTag(CurrentGraphLineData.Code.Lcommand, -1);
-            YAxisGainReal.Title = MotorAutoSetup.Properties.Resources.YAxisCommandCurrent;
-            YAxisGainReal.AxisColor = waveGraphics.CommandColor;
-            YAxisGainReal.LineColor = waveGraphics.CommandColor;
+            CurrentGraphLineData YAxisCommand = new CurrentGraphLineData();
+            YAxisCommand.SetTag(CurrentGraphLineData.Code.Ycommand, -1);
+            YAxisCommand.SetTag(CurrentGraphLineData.Code.Lcommand, -1);
+            YAxisCommand.Title = MotorAutoSetup.Properties.Resources.YAxisCommandCurrent;
+            YAxisCommand.AxisColor = waveGraphics.CommandColor;
+            YAxisCommand.LineColor = waveGraphics.CommandColor;
 
-            GraphYaxisDataList.Add(YAxisControlReal);
-            GraphYaxisDataList.Add(YAxisGainReal);
+            GraphYaxisDataList.Add(YAxisReal);
+            GraphYaxisDataList.Add(YAxisCommand);
         }
 
 
@@ -911,10 +911,10 @@ namespace MotorAutoSetup.ViewModel.Pages
             // Draws the axes and then only the first real/command pair; it returns after that
             // pair.
             string[] tag = new string[2];
-            foreach (var CurrentGraphLineData in GraphYaxisDataList)
+            foreach (var lineData in GraphYaxisDataList)
             {
-                tag = CurrentGraphLineData.GetTag();
-                PlotGraph.AddAxisY(tag[0], CurrentGraphLineData.Title, CurrentGraphLineData.AxisColor);
+                tag = lineData.GetTag();
+                PlotGraph.AddAxisY(tag[0], lineData.Title, lineData.AxisColor);
             }
 
             foreach (var value in GraphLineDataList.Select((value, index) => new { value, index }))
@@ -952,9 +952,9 @@ namespace MotorAutoSetup.ViewModel.Pages
         private void DeleteGraphData()
         {
             string[] tag = new string[2];
-            foreach (var CurrentGraphLineData in GraphLineDataList)
+            foreach (var lineData in GraphLineDataList)
             {
-                tag = CurrentGraphLineData.GetTag();
+                tag = lineData.GetTag();
                 // Removes every listed line from the plot but keeps the list; callers clear or
                 // reuse it.
                 PlotGraph.DeleteLine(tag[0],tag[1]);
