@@ -12,7 +12,7 @@ namespace MotorAutoSetup.Model
         public delegate void ParameterValueChangeEvent(ParametersConfig param);
 
         #region *** Bind用フィールド ***
-        private int decimalplaces;
+        private int decimalPlaces;
         private long displayValue;
         private long settingValue;
         private long max;
@@ -82,11 +82,11 @@ namespace MotorAutoSetup.Model
         {
             get
             {
-                return decimalplaces;
+                return decimalPlaces;
             }
             set
             {
-                decimalplaces = value;
+                decimalPlaces = value;
                 OnPropertyChanged(() => DecimalPlaces);
                 OnPropertyChanged(() => Label);
                 OnPropertyChanged(() => DoubleNumericValue);
